@@ -6,7 +6,6 @@ using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
 using System;
 using System.Collections.Generic;
-using SOLNOZO.Shared.Blazor.Classes;
 using SOLNOZO.Shared.Blazor.Helpers;
 using SOLNOZO.Shared.Blazor.Resources;
 

@@ -143,6 +143,12 @@ public partial class DxTreeListWrapper: ComponentBase {
     }
     #endregion
 
+    #region CustomizeElement
+    private void OnCustomizeTreeListElementInternal(TreeListCustomizeElementEventArgs e) {
+        OnCustomizeTreeListElement?.Invoke(e);
+    }
+    #endregion
+
     #region SelectedDataItem
     [Parameter]
     public EventCallback<Object> SelectedDataItemChanged { get; set; }

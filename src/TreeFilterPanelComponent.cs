@@ -78,7 +78,7 @@ public class TreeFilterPanelComponent : ComponentBase, IFilterPanel
             _dropDownFilterColumnsClick = true;
         }));
         builder.AddComponentParameter(6, "RenderStyle", ButtonRenderStyle.Link);
-        builder.AddAttribute(7, "ChildContent", (RenderFragment<RenderFragment>)(_ => buttonContent =>
+        builder.AddAttribute(7, "ChildContent", (RenderFragment)(buttonContent =>
         {
             buttonContent.AddMarkupContent(8, "<i class=\"fa-solid fa-plus me-1\"></i>");
             buttonContent.OpenElement(9, "span");
@@ -572,6 +572,7 @@ public class TreeFilterPanelComponent : ComponentBase, IFilterPanel
                 if (gridColumns.FirstOrDefault(p => p is IGridDataColumn column && column.FieldName == fItem.ColumnKey) is IGridDataColumn column)
                 {
                     fItem.Caption = column.Caption;
+                    fItem.IsValid = true;
                     _allFilters.Add(fItem);
                 }
             }
