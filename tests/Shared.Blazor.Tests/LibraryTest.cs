@@ -23,6 +23,8 @@ public class Person
     public int Age { get; set; }
     public DateTime Born { get; set; }
     public TimeSpan Shift { get; set; }
+    public Guid Code { get; set; }
+    public byte Level { get; set; }
     public bool Member { get; set; }
     public Status Status { get; set; }
     [GridColumnFilter(FilterType.CheckBoxList)]
