@@ -567,6 +567,15 @@ public class TreeFilterPanelComponent : ComponentBase, IFilterPanel
             {
                 fItem.DataType = Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType;
 
+                // A restored filter keeps the editor and choices its column is configured with, as
+                // an added one does.
+                if (FilterConfigurations != null && FilterConfigurations.ContainsKey(fItem.ColumnKey))
+                {
+                    var config = FilterConfigurations[fItem.ColumnKey];
+                    fItem.FilterType = config.filterType;
+                    fItem.FilterDataSource = config.filterDataSource;
+                }
+
                 // A criterion is restored only when its field is still shown as a data column. The
                 // caption is taken from that column.
                 if (gridColumns.FirstOrDefault(p => p is IGridDataColumn column && column.FieldName == fItem.ColumnKey) is IGridDataColumn column)
