@@ -56,8 +56,9 @@ public class TDDxGridWrapper<TItem> : ComponentBase
             }
 
             // Parameters are reassigned on each parent render, so Count() enumerates the whole
-            // sequence every time. Assigning null keeps the previous count.
-            if (_data != null)
+            // sequence every time. Assigning null keeps the previous count. While the grid holds a
+            // filter, the count is the grid's own and is taken after it draws the new rows.
+            if (_data != null && Grid?.Grid?.GetFilterCriteria() is null)
             {
                 _visibleRowCount = _data.Count();
             }
@@ -631,6 +632,10 @@ public class TDDxGridWrapper<TItem> : ComponentBase
         {
             _dataChanged = false;
             filter.UpdateFilterDataSources(_effectiveFilterConfigurations);
+            if (Grid.Grid.GetFilterCriteria() is not null)
+            {
+                _ = CountVisibleRows();
+            }
         }
         ApplySavedFilterCriteria();
     }
@@ -662,11 +667,22 @@ public class TDDxGridWrapper<TItem> : ComponentBase
     }
 
     /// <summary>
-    /// Order matters here. The first re-render and the yield let the grid apply the new filter
-    /// before its visible rows are counted. The second re-render shows that count, and only then is
-    /// the page notified.
+    /// The count is shown before the page is notified.
     /// </summary>
     private async Task OnFilterApplied()
+    {
+        await CountVisibleRows();
+        if (FilterApplied.HasDelegate)
+        {
+            await FilterApplied.InvokeAsync();
+        }
+    }
+
+    /// <summary>
+    /// Order matters here. The first re-render and the yield let the grid apply the new filter or
+    /// rows before its visible rows are counted. The second re-render shows that count.
+    /// </summary>
+    private async Task CountVisibleRows()
     {
         await InvokeAsync(StateHasChanged);
 
@@ -675,10 +691,6 @@ public class TDDxGridWrapper<TItem> : ComponentBase
         _visibleRowCount = Grid.Grid.GetVisibleRowCount();
 
         await InvokeAsync(StateHasChanged);
-        if (FilterApplied.HasDelegate)
-        {
-            await FilterApplied.InvokeAsync();
-        }
     }
 
     /// <summary>
@@ -704,6 +716,7 @@ public class TDDxGridWrapper<TItem> : ComponentBase
                     .ToDictionary(p => p.Name, p => Nullable.GetUnderlyingType(p.PropertyType) ?? p.PropertyType);
                 FixCriteriaValueTypes(criteria, propertyTypes);
                 Grid.Grid.SetFilterCriteria(criteria);
+                _ = CountVisibleRows();
             }
 
             // The filter panel rebuilds its own state from the grid's criteria. A re-render is
