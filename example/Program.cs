@@ -1,4 +1,5 @@
 using Blazored.LocalStorage;
+using Microsoft.Extensions.FileProviders;
 using Shared.Blazor.Example.Components;
 
 var builder = WebApplication.CreateBuilder(args);
@@ -16,6 +17,10 @@ var app = builder.Build();
 app.UseAntiforgery();
 
 app.MapStaticAssets();
+// Bootstrap and Font Awesome come from example/node_modules, which npm fills at build.
+var modules = Path.Combine(app.Environment.ContentRootPath, "node_modules");
+app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(Path.Combine(modules, "bootstrap", "dist")), RequestPath = "/lib/bootstrap" });
+app.UseStaticFiles(new StaticFileOptions { FileProvider = new PhysicalFileProvider(Path.Combine(modules, "@fortawesome", "fontawesome-free")), RequestPath = "/lib/fontawesome" });
 app.MapRazorComponents<App>()
     .AddInteractiveServerRenderMode();
 

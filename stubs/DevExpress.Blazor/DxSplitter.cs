@@ -43,7 +43,8 @@ public class DxSplitterPane : ComponentBase
 
         builder.OpenElement(0, "div");
         builder.AddAttribute(1, "class", CssClass);
-        builder.AddAttribute(2, "style", Size == null ? "flex: 1;" : $"flex: 0 0 {Size};");
+        // A pane without a size takes the room left and scrolls what does not fit in it.
+        builder.AddAttribute(2, "style", Size == null ? "flex: 1; min-height: 0; overflow: auto;" : $"flex: 0 0 {Size};");
         builder.AddContent(3, ChildContent);
         builder.CloseElement();
     }
