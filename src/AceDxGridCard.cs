@@ -274,9 +274,9 @@ namespace SOLNOZO.Shared.Blazor.Components
 		}
 
 		/// <summary>
-		/// This runs on every parameter update, so gridVisible is reset from Collapsed each time.
-		/// When collapsing is not allowed, the body is always shown, so Collapsed is forced false
-		/// before gridVisible is set.
+		/// This runs on every parameter update, so gridVisible is set once Collapsed is false and is
+		/// kept after the user has opened the body. When collapsing is not allowed, the body is always
+		/// shown, so Collapsed is forced false before gridVisible is set.
 		/// </summary>
 		protected override void OnParametersSet()
 		{
@@ -285,7 +285,7 @@ namespace SOLNOZO.Shared.Blazor.Components
 			if (!AllowCollapse)
 				Collapsed = false;
 
-			gridVisible = !Collapsed;
+			gridVisible = gridVisible || !Collapsed;
 		}
 
 		/// <summary>
@@ -301,11 +301,13 @@ namespace SOLNOZO.Shared.Blazor.Components
 		/// first opening and shows the toolbar row. The column fit runs only when gridVisible
 		/// changes from false to true.
 		/// </summary>
-		private void PanelExpanded()
+		private async Task PanelExpanded()
 		{
 			if (!gridVisible)
 			{
 				gridVisible = true;
+				// The yield lets the card re-render without d-none before the fit measures the grid.
+				await Task.Yield();
 				if (AutoFitColumnsWidth)
 					GridWrapper?.Grid.AutoFitColumnWidths();
 			}

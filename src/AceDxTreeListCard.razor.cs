@@ -82,9 +82,9 @@ public class AceDxTreeListCard : ComponentBase
         if (!AllowCollapse)
             Collapsed = false;
 
-        // This runs on every parameter update, so grid visibility follows Collapsed again whenever
-        // the parent re-renders this card.
-        gridVisible = !Collapsed;
+        // This runs on every parameter update, so the grid is shown once Collapsed is false, and
+        // stays shown after the user has opened the body and the parent re-renders this card.
+        gridVisible = gridVisible || !Collapsed;
     }
 
     public void Reload()
@@ -92,7 +92,7 @@ public class AceDxTreeListCard : ComponentBase
         TreeListWrapper?.TreeList?.Reload();
     }
 
-    private void PanelExpanded()
+    private async Task PanelExpanded()
     {
         // Only the first expand does any work. After that gridVisible stays true, so later header
         // clicks, including ones that collapse the panel, change nothing here.
@@ -100,7 +100,8 @@ public class AceDxTreeListCard : ComponentBase
         {
             gridVisible = true;
             // Column widths are fitted once the grid row loses d-none, so the fit is done on a
-            // visible grid.
+            // visible grid: the yield lets the card re-render first.
+            await Task.Yield();
             if (AutoFitColumnsWidth)
                 TreeListWrapper?.TreeList?.AutoFitColumnWidths();
         }

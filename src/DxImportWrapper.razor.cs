@@ -39,7 +39,7 @@ public class DxImportWrapper : ComponentBase
 
 	private string _importInputId { get; } = $"import-input-{Guid.NewGuid()}";
 
-	private string _navigation { get; } = $"#Navigation-DropDown-Customization{Guid.NewGuid()}";
+	private string _navigation { get; } = "#Navigation-DropDown-Customization";
 
 	private string AcceptedFileTypes
 		=> ImportFileType == FileType.Zip

@@ -647,9 +647,9 @@ public class TDDxGridWrapper<TItem> : ComponentBase
     /// </summary>
     private int _visibleRowCount = 0;
 
-    void CreateNewRow()
+    Task CreateNewRow()
     {
-        Grid.Grid.StartEditNewRowAsync();
+        return Grid.Grid.StartEditNewRowAsync();
     }
 
     /// <summary>

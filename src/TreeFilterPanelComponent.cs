@@ -26,7 +26,7 @@ public class TreeFilterPanelComponent : ComponentBase, IFilterPanel
     /// The drop-down takes a CSS selector as its position target, hence the leading '#'.
     /// </summary>
     private string _dropDownIdWithMark => $"#{_dropDownId}";
-    private string _navigation { get; } = $"#Navigation-DropDown-Customization{Guid.NewGuid()}";
+    private string _navigation { get; } = "#Navigation-DropDown-Customization";
 
     /// <summary>
     /// Gets or sets the item type.
