@@ -26,7 +26,7 @@ public class DxGridEnumDataColumn : DxGridDataColumn
     /// Left empty so this column emits no markup of its own; the grid renders cells from the
     /// column's parameters, such as the template set below.
     /// </summary>
-    protected override void BuildRenderTree(RenderTreeBuilder __builder)
+    protected override void BuildRenderTree(RenderTreeBuilder builder)
     {
     }
 
@@ -36,9 +36,9 @@ public class DxGridEnumDataColumn : DxGridDataColumn
 
         // A template supplied by markup is kept; the enum template is only set when none exists
         // and a field is bound.
-        if (!string.IsNullOrWhiteSpace(this.FieldName) && this.CellDisplayTemplate == null)
+        if (!string.IsNullOrWhiteSpace(FieldName) && CellDisplayTemplate == null)
         {
-            this.CellDisplayTemplate = CreateCellDisplayTemplate();
+            CellDisplayTemplate = CreateCellDisplayTemplate();
         }
     }
 
