@@ -201,7 +201,7 @@ namespace SOLNOZO.Shared.Blazor.Components
 				builder.AddComponentParameter(54, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => GridWrapper.Grid.Reload()));
 				builder.AddComponentParameter(55, "IconCssClass", "fa-solid fa-rotate");
 				builder.AddComponentParameter(56, "RenderStyle", ButtonRenderStyle.Dark);
-				builder.AddComponentParameter(57, "SizeMode", (SizeMode?)SizeMode.Large);
+				builder.AddComponentParameter(57, "SizeMode", SizeMode.Large);
 				builder.AddComponentParameter(58, "RenderStyleMode", ButtonRenderStyleMode.Outline);
 				builder.CloseComponent();
 			}
@@ -209,7 +209,7 @@ namespace SOLNOZO.Shared.Blazor.Components
 			if (_gridInitialized && VisibleChooseColumns && GridWrapper != null)
 			{
 				builder.OpenComponent<DxEditColumnsWrapper>(59);
-				builder.AddComponentParameter(60, "Grid", (IGrid)GridWrapper.Grid);
+				builder.AddComponentParameter(60, "Grid", GridWrapper.Grid);
 				builder.AddComponentParameter(61, "AutoFitColumnsWidth", AutoFitColumnsWidth);
 				builder.CloseComponent();
 			}
@@ -217,7 +217,7 @@ namespace SOLNOZO.Shared.Blazor.Components
 			if (_gridInitialized && VisibleExportButton && GridWrapper != null)
 			{
 				builder.OpenComponent<DxExportWrapper>(62);
-				builder.AddComponentParameter(63, "Grid", (IGrid)GridWrapper.Grid);
+				builder.AddComponentParameter(63, "Grid", GridWrapper.Grid);
 				builder.AddComponentParameter(64, "Data", Data);
 				builder.CloseComponent();
 			}
@@ -253,7 +253,7 @@ namespace SOLNOZO.Shared.Blazor.Components
 			builder.AddComponentParameter(77, "data-testid", "create-new-button");
 			builder.AddComponentParameter(78, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, CreateNewRow));
 			builder.AddComponentParameter(79, "RenderStyle", ButtonRenderStyle.Primary);
-			builder.AddComponentParameter(80, "SizeMode", (SizeMode?)SizeMode.Large);
+			builder.AddComponentParameter(80, "SizeMode", SizeMode.Large);
 			builder.AddComponentParameter(81, "Text", Resource.Create);
 			builder.AddComponentParameter(82, "IconCssClass", "fas fa-add");
 			builder.CloseComponent();

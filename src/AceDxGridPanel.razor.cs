@@ -185,7 +185,7 @@ public class AceDxGridPanel : ComponentBase
 			builder.AddComponentParameter(21, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, GridReload));
 			builder.AddComponentParameter(22, "IconCssClass", "fa-solid fa-rotate");
 			builder.AddComponentParameter(23, "RenderStyle", ButtonRenderStyle.Dark);
-			builder.AddComponentParameter(24, "SizeMode", (SizeMode?)SizeMode.Large);
+			builder.AddComponentParameter(24, "SizeMode", SizeMode.Large);
 			builder.AddComponentParameter(25, "RenderStyleMode", ButtonRenderStyleMode.Outline);
 			builder.CloseComponent();
 		}
@@ -219,7 +219,7 @@ public class AceDxGridPanel : ComponentBase
 				builder.AddComponentParameter(34, "data-testid", "create-new-button");
 				builder.AddComponentParameter(35, "Click", CreateNewRow);
 				builder.AddComponentParameter(36, "RenderStyle", ButtonRenderStyle.Primary);
-				builder.AddComponentParameter(37, "SizeMode", (SizeMode?)SizeMode.Large);
+				builder.AddComponentParameter(37, "SizeMode", SizeMode.Large);
 				builder.AddComponentParameter(38, "Text", Resource.Create);
 				builder.AddComponentParameter(39, "IconCssClass", "fas fa-add");
 				builder.CloseComponent();
@@ -232,7 +232,7 @@ public class AceDxGridPanel : ComponentBase
 					authorizedBuilder.AddComponentParameter(44, "data-testid", "create-new-button");
 					authorizedBuilder.AddComponentParameter(45, "Click", CreateNewRow);
 					authorizedBuilder.AddComponentParameter(46, "RenderStyle", ButtonRenderStyle.Primary);
-					authorizedBuilder.AddComponentParameter(47, "SizeMode", (SizeMode?)SizeMode.Large);
+					authorizedBuilder.AddComponentParameter(47, "SizeMode", SizeMode.Large);
 					authorizedBuilder.AddComponentParameter(48, "Text", Resource.Create);
 					authorizedBuilder.AddComponentParameter(49, "IconCssClass", "fas fa-add");
 					authorizedBuilder.CloseComponent();

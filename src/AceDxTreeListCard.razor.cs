@@ -277,7 +277,7 @@ public class AceDxTreeListCard : ComponentBase
             builder.AddComponentParameter(54, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, Reload));
             builder.AddComponentParameter(55, "IconCssClass", "fa-solid fa-rotate");
             builder.AddComponentParameter(56, "RenderStyle", ButtonRenderStyle.Light);
-            builder.AddComponentParameter(57, "SizeMode", (SizeMode?)SizeMode.Large);
+            builder.AddComponentParameter(57, "SizeMode", SizeMode.Large);
             builder.AddComponentParameter(58, "RenderStyleMode", ButtonRenderStyleMode.Outline);
             builder.CloseComponent();
         }
@@ -285,9 +285,8 @@ public class AceDxTreeListCard : ComponentBase
         if (_gridInitialized && VisibleChooseColumns && TreeListWrapper is not null)
         {
             builder.OpenComponent<DxEditColumnsWrapper>(59);
-            // This cast assumes the inner tree list implements IGrid, which the column chooser and
-            // exporter both use.
-            builder.AddComponentParameter(60, "Grid", (IGrid)TreeListWrapper.TreeList);
+            // The column chooser and the exporter both take the inner tree list as an IGrid.
+            builder.AddComponentParameter(60, "Grid", TreeListWrapper.TreeList);
             builder.AddComponentParameter(61, "AutoFitColumnsWidth", AutoFitColumnsWidth);
             builder.CloseComponent();
         }
@@ -295,7 +294,7 @@ public class AceDxTreeListCard : ComponentBase
         if (_gridInitialized && VisibleExportButton && TreeListWrapper is not null)
         {
             builder.OpenComponent<DxExportWrapper>(62);
-            builder.AddComponentParameter(63, "Grid", (IGrid)TreeListWrapper.TreeList);
+            builder.AddComponentParameter(63, "Grid", TreeListWrapper.TreeList);
             builder.AddComponentParameter(64, "Data", Data);
             builder.CloseComponent();
         }
@@ -314,7 +313,7 @@ public class AceDxTreeListCard : ComponentBase
                 builder.AddComponentParameter(67, "data-testid", "create-new-button");
                 builder.AddComponentParameter(68, "Click", EventCallback.Factory.Create(this, CreateNewRow));
                 builder.AddComponentParameter(69, "RenderStyle", ButtonRenderStyle.Primary);
-                builder.AddComponentParameter(70, "SizeMode", (SizeMode?)SizeMode.Large);
+                builder.AddComponentParameter(70, "SizeMode", SizeMode.Large);
                 builder.AddComponentParameter(71, "Text", Resource.Create);
                 builder.AddComponentParameter(72, "IconCssClass", "fas fa-add");
                 builder.CloseComponent();
@@ -331,7 +330,7 @@ public class AceDxTreeListCard : ComponentBase
                     authorized.AddComponentParameter(77, "data-testid", "create-new-button");
                     authorized.AddComponentParameter(78, "Click", EventCallback.Factory.Create(this, CreateNewRow));
                     authorized.AddComponentParameter(79, "RenderStyle", ButtonRenderStyle.Primary);
-                    authorized.AddComponentParameter(80, "SizeMode", (SizeMode?)SizeMode.Large);
+                    authorized.AddComponentParameter(80, "SizeMode", SizeMode.Large);
                     authorized.AddComponentParameter(81, "Text", Resource.Create);
                     authorized.AddComponentParameter(82, "IconCssClass", "fas fa-add");
                     authorized.CloseComponent();

@@ -103,7 +103,7 @@ namespace SOLNOZO.Shared.Blazor.Components
                         target.AddAttribute(18, "data-testid", "create-new-button");
                         target.AddAttribute(19, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, CreateNewRow));
                         target.AddAttribute(20, "RenderStyle", ButtonRenderStyle.Primary);
-                        target.AddAttribute(21, "SizeMode", (SizeMode?)SizeMode.Large);
+                        target.AddAttribute(21, "SizeMode", SizeMode.Large);
                         target.AddAttribute(22, "Text", Resource.Create);
                         target.AddAttribute(23, "IconCssClass", "fas fa-add");
                         target.CloseComponent();
@@ -120,7 +120,7 @@ namespace SOLNOZO.Shared.Blazor.Components
                         toolbar.AddAttribute(27, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, TreeListReload));
                         toolbar.AddAttribute(28, "IconCssClass", "fa-solid fa-rotate");
                         toolbar.AddAttribute(29, "RenderStyle", ButtonRenderStyle.Dark);
-                        toolbar.AddAttribute(30, "SizeMode", (SizeMode?)SizeMode.Large);
+                        toolbar.AddAttribute(30, "SizeMode", SizeMode.Large);
                         toolbar.AddAttribute(31, "RenderStyleMode", ButtonRenderStyleMode.Outline);
                         toolbar.CloseComponent();
                     }
@@ -128,7 +128,7 @@ namespace SOLNOZO.Shared.Blazor.Components
                     if (_gridInitialized && VisibleChooseColumns && TreeListWrapper != null)
                     {
                         toolbar.OpenComponent<DxEditColumnsWrapper>(32);
-                        toolbar.AddAttribute(33, "Grid", (IGrid)TreeListWrapper.TreeList);
+                        toolbar.AddAttribute(33, "Grid", TreeListWrapper.TreeList);
                         toolbar.AddAttribute(34, "AutoFitColumnsWidth", AutoFitColumnsWidth);
                         toolbar.CloseComponent();
                     }
@@ -136,7 +136,7 @@ namespace SOLNOZO.Shared.Blazor.Components
                     if (_gridInitialized && VisibleExportButton && TreeListWrapper != null)
                     {
                         toolbar.OpenComponent<DxExportWrapper>(35);
-                        toolbar.AddAttribute(36, "Grid", (IGrid)TreeListWrapper.TreeList);
+                        toolbar.AddAttribute(36, "Grid", TreeListWrapper.TreeList);
                         toolbar.AddAttribute(37, "Data", Data);
                         toolbar.CloseComponent();
                     }

@@ -48,7 +48,7 @@ public class DxEditColumnsWrapper : ComponentBase
 		}));
 		builder.AddComponentParameter(6, "IconCssClass", "fa-solid fa-table-columns");
 		builder.AddComponentParameter(7, "RenderStyle", ButtonRenderStyle.Secondary);
-		builder.AddComponentParameter(8, "SizeMode", (SizeMode?)SizeMode.Large);
+		builder.AddComponentParameter(8, "SizeMode", SizeMode.Large);
 		builder.AddComponentParameter(9, "RenderStyleMode", ButtonRenderStyleMode.Outline);
 		builder.CloseComponent();
 		builder.CloseElement();

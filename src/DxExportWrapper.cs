@@ -38,7 +38,7 @@ public class DxExportWrapper : ComponentBase
 		builder.AddComponentParameter(4, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => Grid.ExportToXlsxAsync(Resource.Export)));
 		builder.AddComponentParameter(5, "IconCssClass", "fa-solid fa-file-excel");
 		builder.AddComponentParameter(6, "RenderStyle", ButtonRenderStyle.Secondary);
-		builder.AddComponentParameter(7, "SizeMode", (SizeMode?)SizeMode.Large);
+		builder.AddComponentParameter(7, "SizeMode", SizeMode.Large);
 		builder.AddComponentParameter(8, "RenderStyleMode", ButtonRenderStyleMode.Outline);
 		builder.CloseComponent();
 	}

@@ -72,7 +72,7 @@ public class DxImportWrapper : ComponentBase
 		}));
 		builder.AddComponentParameter(9, "IconCssClass", "fa-solid fa-file-arrow-up");
 		builder.AddComponentParameter(10, "RenderStyle", ButtonRenderStyle.Secondary);
-		builder.AddComponentParameter(11, "SizeMode", (SizeMode?)SizeMode.Large);
+		builder.AddComponentParameter(11, "SizeMode", SizeMode.Large);
 		builder.AddComponentParameter(12, "RenderStyleMode", ButtonRenderStyleMode.Outline);
 		builder.CloseComponent();
 		builder.CloseElement();
@@ -111,7 +111,7 @@ public class DxImportWrapper : ComponentBase
 					contentBuilder.AddComponentParameter(34, "Text", Resource.SelectImportFile);
 					contentBuilder.AddComponentParameter(35, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, ImportData));
 					contentBuilder.AddComponentParameter(36, "CssClass", "w-100");
-					contentBuilder.AddComponentParameter(37, "SizeMode", (SizeMode?)SizeMode.Large);
+					contentBuilder.AddComponentParameter(37, "SizeMode", SizeMode.Large);
 					contentBuilder.CloseComponent();
 					contentBuilder.AddMarkupContent(38, "\r\n\r\n\t\t\t");
 

@@ -88,7 +88,7 @@ public class FilterItemComponent : ComponentBase
         builder.AddComponentParameter(4, "Text", ChipText);
         builder.AddComponentParameter(5, "RenderStyle", ButtonRenderStyle.Secondary);
         builder.AddComponentParameter(6, "RenderStyleMode", ButtonRenderStyleMode.Outline);
-        builder.AddComponentParameter(7, "SizeMode", (SizeMode?)SizeMode.Large);
+        builder.AddComponentParameter(7, "SizeMode", SizeMode.Large);
         builder.AddComponentParameter(8, "data-testid", "filter-item-button");
         builder.AddComponentParameter(9, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () => _isOpen = !_isOpen));
         builder.CloseComponent();
@@ -140,7 +140,7 @@ public class FilterItemComponent : ComponentBase
             builder.AddComponentParameter(1, "Data", Operators.Select(p => new FilterDataSourceModel { Text = p.GetLocalizedDisplayName(), Value = p }));
             builder.AddComponentParameter(2, "TextFieldName", nameof(FilterDataSourceModel.Text));
             builder.AddComponentParameter(3, "ValueFieldName", nameof(FilterDataSourceModel.Value));
-            builder.AddComponentParameter(4, "Value", (object)Model.OperatorType);
+            builder.AddComponentParameter(4, "Value", Model.OperatorType);
             builder.AddComponentParameter(5, "ValueChanged", EventCallback.Factory.Create<object>(this, value =>
             {
                 var operatorType = value as OperatorTypes? ?? OperatorTypes.Equal;

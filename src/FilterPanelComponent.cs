@@ -72,7 +72,7 @@ public class FilterPanelComponent : ComponentBase, IFilterPanel
         builder.AddAttribute(1, "id", _dropDownId);
         builder.AddAttribute(2, "class", "d-inline-flex");
         builder.OpenComponent<DxButton>(3);
-        builder.AddComponentParameter(4, "SizeMode", (SizeMode?)SizeMode.Large);
+        builder.AddComponentParameter(4, "SizeMode", SizeMode.Large);
         builder.AddComponentParameter(5, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
         {
             _dropDownFilterColumnsClick = true;
@@ -123,7 +123,7 @@ public class FilterPanelComponent : ComponentBase, IFilterPanel
                 {
                     dropDownContent.OpenComponent<DxButton>(29);
                     dropDownContent.AddComponentParameter(30, "Text", gridColumn.Caption);
-                    dropDownContent.AddComponentParameter(31, "SizeMode", (SizeMode?)SizeMode.Large);
+                    dropDownContent.AddComponentParameter(31, "SizeMode", SizeMode.Large);
                     dropDownContent.AddComponentParameter(32, "CssClass", "ps-0 w-100 text-start d-flex justify-content-start");
                     dropDownContent.AddComponentParameter(33, "RenderStyle", ButtonRenderStyle.Link);
                     dropDownContent.AddComponentParameter(34, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
@@ -146,7 +146,7 @@ public class FilterPanelComponent : ComponentBase, IFilterPanel
         {
             builder.OpenComponent<FilterItemComponent>(38);
             builder.AddComponentParameter(39, "Model", filter);
-            builder.AddComponentParameter(40, "FilterPanel", (IFilterPanel)this);
+            builder.AddComponentParameter(40, "FilterPanel", this);
             builder.CloseComponent();
         }
 

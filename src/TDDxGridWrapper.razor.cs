@@ -411,7 +411,7 @@ public class TDDxGridWrapper<TItem> : ComponentBase
 
         builder.OpenComponent<DxEditColumnsWrapper>(7);
         builder.AddComponentParameter(8, "VisibleEditColumnsButton", VisibleEditColumnsButton);
-        builder.AddComponentParameter(9, "Grid", (IGrid)Grid.Grid);
+        builder.AddComponentParameter(9, "Grid", Grid.Grid);
         builder.CloseComponent();
 
         builder.OpenComponent<DxImportWrapper>(10);
@@ -421,8 +421,8 @@ public class TDDxGridWrapper<TItem> : ComponentBase
         builder.CloseComponent();
 
         builder.OpenComponent<DxExportWrapper>(14);
-        builder.AddComponentParameter(15, "Grid", (IGrid)Grid.Grid);
-        builder.AddComponentParameter(16, "Data", (object)Data);
+        builder.AddComponentParameter(15, "Grid", Grid.Grid);
+        builder.AddComponentParameter(16, "Data", Data);
         builder.AddComponentParameter(17, "VisibleExportButton", VisibleExportButton);
         builder.CloseComponent();
 
@@ -431,7 +431,7 @@ public class TDDxGridWrapper<TItem> : ComponentBase
         builder.AddComponentParameter(20, "data-testid", "create-new-button");
         builder.AddComponentParameter(21, "Click", EventCallback.Factory.Create<MouseEventArgs>(this, CreateNewRow));
         builder.AddComponentParameter(22, "RenderStyle", ButtonRenderStyle.Primary);
-        builder.AddComponentParameter(23, "SizeMode", (SizeMode?)SizeMode.Large);
+        builder.AddComponentParameter(23, "SizeMode", SizeMode.Large);
         builder.AddComponentParameter(24, "Text", Resource.Create);
         builder.AddComponentParameter(25, "IconCssClass", "fas fa-add");
         builder.CloseComponent();
