@@ -148,119 +148,52 @@ public class TDDxGridWrapper<TItem> : ComponentBase
 
     [Parameter] public EventCallback<InputFileChangeEventArgs> ImportFileSelected { get; set; }
 
-    private EventCallback<DevExpress.Blazor.GridRowClickEventArgs> rowClick;
     [Parameter]
-    public EventCallback<DevExpress.Blazor.GridRowClickEventArgs> RowClick
-    {
-        get
-        {
-            return rowClick;
-        }
-        set
-        {
-            rowClick = value;
-        }
-    }
+    public EventCallback<GridRowClickEventArgs> RowClick { get; set; }
 
     /// <summary>
     /// Grid events are routed through these handlers. They are created with this component as
     /// receiver, so the wrapper re-renders after each forwarded callback.
     /// </summary>
-    private async Task OnRowClick(DevExpress.Blazor.GridRowClickEventArgs e)
+    private async Task OnRowClick(GridRowClickEventArgs e)
     {
         await RowClick.InvokeAsync(e);
     }
 
-    private EventCallback<object> selectedDataItemChanged;
-
     [Parameter]
-    public EventCallback<object> SelectedDataItemChanged
-    {
-        get
-        {
-            return selectedDataItemChanged;
-        }
-        set
-        {
-            selectedDataItemChanged = value;
-        }
-    }
+    public EventCallback<object> SelectedDataItemChanged { get; set; }
     private async Task OnSelectedDataItemChanged(object e)
     {
         await SelectedDataItemChanged.InvokeAsync(e);
     }
-    private EventCallback<IReadOnlyList<object>> selectedDataItemsChanged;
     [Parameter]
-    public EventCallback<IReadOnlyList<object>> SelectedDataItemsChanged
-    {
-        get
-        {
-            return selectedDataItemsChanged;
-        }
-        set
-        {
-            selectedDataItemsChanged = value;
-        }
-    }
+    public EventCallback<IReadOnlyList<object>> SelectedDataItemsChanged { get; set; }
 
     private async Task OnSelectedDataItemsChanged(IReadOnlyList<object> e)
     {
         await SelectedDataItemsChanged.InvokeAsync(e);
     }
 
-    private EventCallback<DevExpress.Blazor.GridEditStartEventArgs> editStart;
     [Parameter]
-    public EventCallback<DevExpress.Blazor.GridEditStartEventArgs> EditStart
-    {
-        get
-        {
-            return editStart;
-        }
-        set
-        {
-            editStart = value;
-        }
-    }
+    public EventCallback<GridEditStartEventArgs> EditStart { get; set; }
 
-    private async Task OnEditStart(DevExpress.Blazor.GridEditStartEventArgs e)
+    private async Task OnEditStart(GridEditStartEventArgs e)
     {
         await EditStart.InvokeAsync(e);
     }
 
-    private EventCallback<DevExpress.Blazor.GridEditModelSavingEventArgs> editModelSaving;
     [Parameter]
-    public EventCallback<DevExpress.Blazor.GridEditModelSavingEventArgs> EditModelSaving
-    {
-        get
-        {
-            return editModelSaving;
-        }
-        set
-        {
-            editModelSaving = value;
-        }
-    }
+    public EventCallback<GridEditModelSavingEventArgs> EditModelSaving { get; set; }
 
-    private async Task OnModelSaving(DevExpress.Blazor.GridEditModelSavingEventArgs e)
+    private async Task OnModelSaving(GridEditModelSavingEventArgs e)
     {
         await EditModelSaving.InvokeAsync(e);
     }
 
-    private EventCallback<DevExpress.Blazor.GridDataItemDeletingEventArgs> dataItemDeleting;
     [Parameter]
-    public EventCallback<DevExpress.Blazor.GridDataItemDeletingEventArgs> DataItemDeleting
-    {
-        get
-        {
-            return dataItemDeleting;
-        }
-        set
-        {
-            dataItemDeleting = value;
-        }
-    }
+    public EventCallback<GridDataItemDeletingEventArgs> DataItemDeleting { get; set; }
 
-    private async Task OnDataItemDeleting(DevExpress.Blazor.GridDataItemDeletingEventArgs e)
+    private async Task OnDataItemDeleting(GridDataItemDeletingEventArgs e)
     {
         await DataItemDeleting.InvokeAsync(e);
     }
@@ -283,14 +216,14 @@ public class TDDxGridWrapper<TItem> : ComponentBase
 
     public DxGridWrapper Grid { get; set; }
 
-    private RenderFragment<DevExpress.Blazor.GridDetailRowTemplateContext> DetailRowTemplateProxy
+    private RenderFragment<GridDetailRowTemplateContext> DetailRowTemplateProxy
     {
         get
         {
             // Adapts the typed template to the grid's context. Items that are not TItem render
             // nothing. When no template is set the proxy itself is null.
             return DetailRowTemplate != null
-        ? (DevExpress.Blazor.GridDetailRowTemplateContext detailContext) => (RenderTreeBuilder builder) =>
+        ? (GridDetailRowTemplateContext detailContext) => (RenderTreeBuilder builder) =>
         {
             if (detailContext.DataItem is TItem item)
             {
@@ -448,10 +381,10 @@ public class TDDxGridWrapper<TItem> : ComponentBase
         // A DataSource, when set, takes precedence over Data. The record count and filter choices
         // still come from Data.
         builder.AddComponentParameter(4, "Data", DataSource ?? Data);
-        builder.AddComponentParameter(5, "EditStart", EventCallback.Factory.Create<DevExpress.Blazor.GridEditStartEventArgs>(this, OnEditStart));
-        builder.AddComponentParameter(6, "EditModelSaving", EventCallback.Factory.Create<DevExpress.Blazor.GridEditModelSavingEventArgs>(this, OnModelSaving));
-        builder.AddComponentParameter(7, "DataItemDeleting", EventCallback.Factory.Create<DevExpress.Blazor.GridDataItemDeletingEventArgs>(this, OnDataItemDeleting));
-        builder.AddComponentParameter(8, "RowClick", EventCallback.Factory.Create<DevExpress.Blazor.GridRowClickEventArgs>(this, OnRowClick));
+        builder.AddComponentParameter(5, "EditStart", EventCallback.Factory.Create<GridEditStartEventArgs>(this, OnEditStart));
+        builder.AddComponentParameter(6, "EditModelSaving", EventCallback.Factory.Create<GridEditModelSavingEventArgs>(this, OnModelSaving));
+        builder.AddComponentParameter(7, "DataItemDeleting", EventCallback.Factory.Create<GridDataItemDeletingEventArgs>(this, OnDataItemDeleting));
+        builder.AddComponentParameter(8, "RowClick", EventCallback.Factory.Create<GridRowClickEventArgs>(this, OnRowClick));
         builder.AddComponentParameter(9, "ColumnResizeMode", ColumnResizeMode);
         builder.AddComponentParameter(10, "ShowAllRows", ShowAllRows);
         builder.AddComponentParameter(11, "PageSize", PageSize);
