@@ -126,16 +126,14 @@ public class AceDxGridPanel : ComponentBase
 
 		builder.OpenElement(12, "div");
 		builder.AddAttribute(13, "class", "col-auto");
-		// The template ignores its context argument and always renders the toolbar method.
-		RenderFragment<object> toolbarItemContent = _ => RenderToolbar;
-		RenderFragment formLayoutContent = layoutBuilder =>
+		builder.OpenComponent<DxFormLayout>(14);
+		builder.AddAttribute(15, "ChildContent", (RenderFragment)(layoutBuilder =>
 		{
 			layoutBuilder.OpenComponent<DxFormLayoutItem>(16);
-			layoutBuilder.AddAttribute(17, "ChildContent", toolbarItemContent);
+			// The template ignores its context argument and always renders the toolbar method.
+			layoutBuilder.AddAttribute(17, "ChildContent", (RenderFragment<object>)(_ => RenderToolbar));
 			layoutBuilder.CloseComponent();
-		};
-		builder.OpenComponent<DxFormLayout>(14);
-		builder.AddAttribute(15, "ChildContent", formLayoutContent);
+		}));
 		builder.CloseComponent();
 		builder.CloseElement();
 
@@ -146,7 +144,6 @@ public class AceDxGridPanel : ComponentBase
 		builder.AddAttribute(52, "class", "card border-0 bg-form-white mb-3 mt-3");
 		builder.OpenElement(53, "div");
 		builder.AddAttribute(54, "class", "card-body");
-		RenderFragment columnsContent = columnsBuilder => columnsBuilder.AddContent(73, Columns);
 		builder.OpenComponent<DxGridWrapper>(55);
 		builder.AddComponentParameter(56, "Data", Data);
 		builder.AddComponentParameter(57, "AllowEdit", false);
@@ -167,7 +164,7 @@ public class AceDxGridPanel : ComponentBase
 		// This string must match DxGridWrapper's parameter name exactly as written.
 		builder.AddComponentParameter(70, "OnLayoutLoadeded", new EventHandler(OnGridLayoutLoaded));
 		builder.AddComponentParameter(71, "RowClick", RowClick);
-		builder.AddAttribute(72, "Columns", columnsContent);
+		builder.AddAttribute(72, "Columns", (RenderFragment)(columnsBuilder => columnsBuilder.AddContent(73, Columns)));
 		builder.AddComponentReferenceCapture(74, value => GridWrapper = (DxGridWrapper)value);
 		builder.CloseComponent();
 		builder.CloseElement();
@@ -226,7 +223,9 @@ public class AceDxGridPanel : ComponentBase
 			}
 			else
 			{
-				RenderFragment<AuthenticationState> authorizedContent = _ => authorizedBuilder =>
+				builder.OpenComponent<AuthorizeView>(40);
+				builder.AddComponentParameter(41, "Roles", CreateButtonRoles);
+				builder.AddAttribute(42, "Authorized", (RenderFragment<AuthenticationState>)(_ => authorizedBuilder =>
 				{
 					authorizedBuilder.OpenComponent<DxButton>(43);
 					authorizedBuilder.AddComponentParameter(44, "data-testid", "create-new-button");
@@ -236,10 +235,7 @@ public class AceDxGridPanel : ComponentBase
 					authorizedBuilder.AddComponentParameter(48, "Text", Resource.Create);
 					authorizedBuilder.AddComponentParameter(49, "IconCssClass", "fas fa-add");
 					authorizedBuilder.CloseComponent();
-				};
-				builder.OpenComponent<AuthorizeView>(40);
-				builder.AddComponentParameter(41, "Roles", CreateButtonRoles);
-				builder.AddAttribute(42, "Authorized", authorizedContent);
+				}));
 				builder.CloseComponent();
 			}
 		}

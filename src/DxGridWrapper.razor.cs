@@ -273,8 +273,7 @@ public partial class DxGridWrapper: ComponentBase {
             return null;
 
         try {
-            var obj = await LocalStorage.GetItemAsync<GridPersistentLayout>(LocalStorageKey);
-            return obj;
+            return await LocalStorage.GetItemAsync<GridPersistentLayout>(LocalStorageKey);
         }
         catch {
             return null;

@@ -236,8 +236,7 @@ public partial class DxTreeListWrapper: ComponentBase {
             return null;
 
         try {
-            var obj = await LocalStorage.GetItemAsync<TreeListPersistentLayout>(LocalStorageKey);
-            return obj;
+            return await LocalStorage.GetItemAsync<TreeListPersistentLayout>(LocalStorageKey);
         }
         catch {
             return null;

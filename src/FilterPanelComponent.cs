@@ -153,11 +153,6 @@ public class FilterPanelComponent : ComponentBase, IFilterPanel
         builder.CloseElement();
     }
 
-    protected override void OnInitialized()
-    {
-        base.OnInitialized();
-    }
-
     protected override void OnAfterRender(bool firstRender)
     {
         base.OnAfterRender(firstRender);

@@ -532,7 +532,7 @@ public class TDDxGridWrapper<TItem> : ComponentBase
             if (property == null)
                 return null;
 
-            var distinctValues = Data
+            return Data
                 .Select(item => property.GetValue(item))
                 .Where(value => value != null && !string.IsNullOrEmpty(value.ToString()))
                 .Select(value => value.ToString())
@@ -540,8 +540,6 @@ public class TDDxGridWrapper<TItem> : ComponentBase
                 .OrderBy(x => x)
                 .Select(x => new FilterDataSourceModel { Text = x, Value = x })
                 .ToList();
-
-            return distinctValues;
         }
         catch
         {
