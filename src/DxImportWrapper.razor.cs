@@ -27,7 +27,7 @@ public class DxImportWrapper : ComponentBase
 	public FileType ImportFileType { get; set; }
 
 	[Parameter]
-	public EventCallback<Microsoft.AspNetCore.Components.Forms.InputFileChangeEventArgs> ImportFileSelected { get; set; }
+	public EventCallback<InputFileChangeEventArgs> ImportFileSelected { get; set; }
 
 	/// <summary>
 	/// Each instance gets its own GUID-suffixed ids, so several wrappers on one page never position
@@ -145,7 +145,7 @@ public class DxImportWrapper : ComponentBase
 	/// The parent handler is awaited before the drop-down closes, so it stays open while the files
 	/// are being handled.
 	/// </summary>
-	private async Task OnImportFileSelected(Microsoft.AspNetCore.Components.Forms.InputFileChangeEventArgs e)
+	private async Task OnImportFileSelected(InputFileChangeEventArgs e)
 	{
 		await ImportFileSelected.InvokeAsync(e);
 		_dropDownClick = false;

@@ -191,7 +191,7 @@ public partial class DxTreeListWrapper: ComponentBase {
     #endregion
 
 
-    #region TreeListtPersistentLayout
+    #region TreeListPersistentLayout
 
     [Inject]
     ILocalStorageService LocalStorage { get; set; }
